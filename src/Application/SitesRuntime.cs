@@ -1,3 +1,4 @@
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Chat;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Hosting;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Routes;

@@ -20,6 +20,15 @@ internal sealed record UpstreamEndpoint(Uri BaseUrl, string Key, TimeSpan Timeou
 
 internal sealed class UpstreamException : Exception
 {
+    public UpstreamException(string origin, string code, int status, bool isTimeout, Exception? inner)
+        : base(string.Create(CultureInfo.InvariantCulture, $"{origin} failed: {code} ({status})."), inner)
+    {
+        Origin = origin;
+        Code = code;
+        Status = status;
+        IsTimeout = isTimeout;
+    }
+
     public string Code { get; }
     public int Status { get; }
     public bool IsTimeout { get; }

@@ -100,7 +100,7 @@ internal sealed class RouteContext
 
         // A read of a service with no site yet is answered as outside the plugin unless
         // the service is bound to it.
-        bool noSite = call.Method == PluginRouteMethod.Read && await links.SiteAsync(serviceId, ct) is null;
+        bool noSite = call.Method == PluginRouteMethod.Get && await links.SiteAsync(serviceId, ct) is null;
         // Only reads are checked: for other methods noSite is always false, and the binding is
         // asked only when no site exists yet.
         if (noSite && !await SiteServiceBinding.IsBoundAsync(call.Host, serviceId, ct))
@@ -193,8 +193,8 @@ internal sealed class RouteContext
     /// <summary>
     /// The answer to a request the plugin refuses, in the caller's language.
     /// </summary>
-    public PluginReply Problem(HttpStatusCode status, string text, params object[] args) =>
-        Problem(Language, status, text, args);
+    public PluginReply Problem(HttpStatusCode status, string problem, params object[] args) =>
+        Problem(Language, status, problem, args);
 
     /// <summary>
     /// The answer, as a document.

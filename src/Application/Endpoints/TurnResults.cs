@@ -4,6 +4,8 @@ using System.Globalization;
 
 using Interfaces;
 
+using Localization;
+
 using Microsoft.Extensions.Logging;
 
 using Views;
@@ -45,7 +47,7 @@ internal sealed class TurnResults(ISitesApi sites, ILogger logger)
 
             // Only the first page of up to 100 versions is read, so a newest version not among
             // them ends as the unknown outcome.
-            var versions = (await _sites.ListVersionsAsync(before.Id, page: 1, VersionsRead, ct)).Items;
+            var versions = (await _sites.ListVersionsAsync(before.Id, pageNumber: 1, VersionsRead, ct)).Items;
             var newest = versions.FirstOrDefault(version => version.Number == read.LastVersionNumber);
             return newest is null ? Unknown(language) : Describe(read, newest, versions, language, charged);
         }
@@ -86,7 +88,7 @@ internal sealed class TurnResults(ISitesApi sites, ILogger logger)
 
         // A version with no release id counts as not on preview even when the stage release is
         // also null. Comparing the ids alone would treat two nulls as equal.
-        if (newest.ReleaseId is null || newest.ReleaseId != site.LiveStageRelease)
+        if (newest.ReleaseId is null || newest.ReleaseId != site.LivePreviewRelease)
         {
             return new TurnOutcome(
                 new ChatResultView(

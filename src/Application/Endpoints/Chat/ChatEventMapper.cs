@@ -22,7 +22,7 @@ internal sealed record ChatStep(
     Guid? ConversationId,
     bool ForgetConversation,
     string? Text,
-    bool IsDone,
+    bool IsDone = false,
     string? Failure = null);
 
 /// <summary>

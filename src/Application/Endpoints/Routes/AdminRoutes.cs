@@ -80,7 +80,7 @@ internal sealed class AdminRoutes
     {
         // Any health other than Healthy is shown as not connected. The host's detail is passed on
         // only then, and is empty where the host gives none.
-        var connected = status.Health == PluginHealth.Healthy;
+        var connected = status.Health == PluginHealth.Connected;
         var language = call.Language;
         var none = Texts.Get("admin.startCreditsNone", language);
         // One read for the names of all the packages. A host that does not talk to the catalog
@@ -90,12 +90,12 @@ internal sealed class AdminRoutes
         return RouteContext.Ok(new AdminOverviewView(
             Status: Texts.Get(connected ? "admin.statusConnected" : "admin.statusNotConnected", language),
             Connected: connected,
-            StatusDetail: connected ? string.Empty : status.Detail ?? string.Empty,
+            Problem: connected ? string.Empty : status.Detail ?? string.Empty,
             Version: SemanticVersion(
                 typeof(AdminRoutes).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
                     ?.InformationalVersion,
                 Texts.Get("admin.versionUnknown", language)),
-            CreditsProductCount: _settings.CreditsProductIds.Count,
+            CreditsPacks: _settings.CreditsProductIds.Count,
             Products: products));
     }
 

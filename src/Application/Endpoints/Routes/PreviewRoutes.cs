@@ -38,7 +38,7 @@ internal sealed class PreviewRoutes
     public async Task<PluginReply> FrameAsync(RouteContext route, CancellationToken ct)
     {
         var (link, failure) = await IssueAsync(route, true, ct);
-        return RouteContext.Ok(new PreviewFrameView(link?.Url));
+        return failure ?? RouteContext.Ok(new PreviewFrameView(link?.Url));
     }
 
     private async Task<(PreviewLinkView?, PluginReply?)> IssueAsync(RouteContext route, bool framed,

@@ -46,7 +46,8 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
             false,
             "elsewhere",
             Texts.Get("site.elsewhere", call.Language),
-            _settings.Nameservers.ToViews())),
+            _settings.Nameservers.ToViews(),
+            false)),
         "/services/{serviceId}/site/credits" when call.Caller.ClientRef is { Length: > 0 } ref_ =>
             RouteContext.Ok((await _ai.GetCreditsAsync(OwnerRef.FromClientRef(_settings.OwnerPrefix, ref_), ct)).ToView()),
         _ => otherwise
@@ -68,7 +69,7 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
             // a missing row or an empty id reads as no site.
             return row is not null && row.State != SiteState.Ready && row.SiteId != Guid.Empty
                 ? RouteContext.Ok(Pending(route))
-                : RouteContext.Ok(new NoSiteView(false, "none", Texts.Get("site.state.none", route.Language), nameservers));
+                : RouteContext.Ok(new NoSiteView(false, "none", Texts.Get("site.state.none", route.Language), nameservers, false));
         }
 
         return RouteContext.Ok(site.ToView(

@@ -69,7 +69,7 @@ internal static class SelectionPrompt
     }
 
     /// <summary>
-    /// Length counts UTF-16 code units: a 300-unit text keeps its first 120.
+    /// Cut at a grapheme boundary, so an emoji across the 120th unit is dropped whole rather than broken.
     /// </summary>
-    private static string Short(string value) => value.Length > MaxTextLength ? value[..MaxTextLength] : value;
+    private static string Short(string value) => TextBounds.Cut(value, MaxTextLength);
 }

@@ -69,7 +69,7 @@ internal sealed class SelectionResolver(ISitesApi sites, ILogger logger)
 
         // Unknown still carries the version and the matched rows in the claim's order: 3 ids with
         // 2 found give Unknown and 2 rows.
-        return new SelectionResult(known.Count == claim.Ids.Count ? SelectionCheck.Matching : SelectionCheck.Unknown, number, known);
+        return new SelectionResult(known.Count == claim.Ids.Count ? SelectionCheck.Valid : SelectionCheck.Unknown, number, known);
     }
 }
 
