@@ -22,12 +22,12 @@ public sealed class PanelSession
 
     private const string JsonMediaType = "application/json";
 
-    public PanelSession(IConfiguration settings, PanelData data, ILoggerFactory logs, PanelHostApi? host = null)
+    public PanelSession(IConfiguration settings, PanelData data, ILoggerFactory logs, PanelHostApi? host = null, TimeProvider? time = null)
     {
         Data = data;
         Host = host ?? new PanelHostApi(data);
         var clients = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        Plugin = new SitesPlugin(settings, clients, logs.CreateLogger<SitesPlugin>(), TimeProvider.System);
+        Plugin = new SitesPlugin(settings, clients, logs.CreateLogger<SitesPlugin>(), time ?? TimeProvider.System);
     }
 
     public SitesPlugin Plugin { get; }

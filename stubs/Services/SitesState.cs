@@ -244,7 +244,8 @@ public sealed class SitesState(TimeProvider time)
     {
         var site = Find(id);
         var version = Version(site, number);
-        if (site.Environments.Values.Any(environment => environment.History.Contains(number)))
+        // The newest version is what the next one builds on, and a version an environment held may be rolled back to.
+        if (version == site.Versions[^1] || site.Environments.Values.Any(environment => environment.History.Contains(number)))
         {
             throw new Refusal(409, "VERSION_IN_USE_CONFLICT");
         }

@@ -43,14 +43,14 @@ internal sealed class Stack : IAsyncDisposable
     public string Owner => Domain.OwnerRef.FromClientRef("panel", Client);
 
     public static async Task<Stack> StartAsync(
-        IReadOnlyDictionary<string, string?>? settings = null, Func<PanelData, PanelHostApi>? host = null)
+        IReadOnlyDictionary<string, string?>? settings = null, Func<PanelData, PanelHostApi>? host = null, TimeProvider? time = null)
     {
         var services = ServicesHost.Build(["--urls", "http://127.0.0.1:0", "--ChatStepDelayMs", "5"]);
         await services.StartAsync();
         var port = new Uri(services.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()).Port;
         var configuration = Configuration(port, settings);
         var data = PanelData.Read(Path.Combine(AppContext.BaseDirectory, "panel.data.json"));
-        return new Stack(services, configuration, new PanelSession(configuration, data, NullLoggerFactory.Instance, host?.Invoke(data)));
+        return new Stack(services, configuration, new PanelSession(configuration, data, NullLoggerFactory.Instance, host?.Invoke(data), time));
     }
 
     /// <summary>The panel's settings file, pointed at the stand-ins on this machine, with the test's own values over it.</summary>
@@ -84,6 +84,9 @@ internal sealed class Stack : IAsyncDisposable
         var reply = await PostAsync(SiteRoute, $$"""{"name":"My Shop","slug":"{{slug}}"}""", serviceId);
         Assert.Equal(200, reply.Status);
     }
+
+    /// <summary>The upstream id of the owner's newest site.</summary>
+    public Guid SiteId() => ((List<Stubs.Services.SiteView>)Sites.List(Owner))[^1].Id;
 
     /// <summary>An invoice of the credits product paid through the plugin.</summary>
     public Task PayAsync(int invoiceId, int credits, int quantity = 1) =>
