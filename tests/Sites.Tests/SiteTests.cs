@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Renrelia.Hostpanel.Plugins.Sites.Application;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Hosting;
-using Renrelia.Hostpanel.Plugins.Sites.Application.Interfaces;
 using Renrelia.Hostpanel.Plugins.Sites.Domain;
 using Renrelia.Hostpanel.Plugins.Sites.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.Sites.Infrastructure.Configuration;
@@ -401,31 +400,12 @@ public sealed class SiteTests
     }
 
     /// <summary>A sites service with one Ready site on preview release r2 and live release r1, refusing every change.</summary>
-    private sealed class Refusing(string owner, UpstreamException refusal) : ISitesApi
+    private sealed class Refusing(string owner, UpstreamException refusal) : FakeSites(owner)
     {
-        public Task<SiteInfo> GetSiteAsync(Guid siteId, CancellationToken ct) =>
-            Task.FromResult(new SiteInfo(siteId, "shop", "Shop", owner, "Active", null, 3, "r2", "r1"));
-
-        public Task<VersionInfo?> FindVersionByReleaseAsync(Guid siteId, string releaseId, CancellationToken ct) =>
-            Task.FromResult<VersionInfo?>(new VersionInfo(3, "Change", "Built", releaseId, DateTimeOffset.UtcNow));
-
-        public Task<DeploymentInfo> PublishAsync(Guid siteId, int number, CancellationToken ct) => throw refusal;
-        public Task<DeploymentInfo> DeployPreviewAsync(Guid siteId, int number, CancellationToken ct) => throw refusal;
-        public Task RemoveVersionAsync(Guid siteId, int number, CancellationToken ct) => throw refusal;
-        public Task<DeploymentInfo> RollbackPreviewAsync(Guid siteId, int expectedVersion, CancellationToken ct) => throw refusal;
-        public Task<DeploymentInfo> RollbackProdAsync(Guid siteId, int expectedVersion, CancellationToken ct) => throw refusal;
-
-        public Task WhoAmIAsync(CancellationToken ct) => throw new NotSupportedException();
-        public Task<SiteInfo> CreateSiteAsync(string slug, string? displayName, string? ownerRef, CancellationToken ct) => throw new NotSupportedException();
-        public Task<IReadOnlyList<SiteInfo>> ListSitesAsync(string? ownerRef, CancellationToken ct) => throw new NotSupportedException();
-        public Task SetTargetAsync(Guid siteId, TargetBody body, CancellationToken ct) => throw new NotSupportedException();
-        public Task PrepareAsync(Guid siteId, SiteEnvironment environment, PrepareBody body, CancellationToken ct) => throw new NotSupportedException();
-        public Task<PreviewLinkInfo> IssuePreviewLinkAsync(Guid siteId, CancellationToken ct) => throw new NotSupportedException();
-        public Task SetPreviewFrameOriginAsync(Guid siteId, string origin, CancellationToken ct) => throw new NotSupportedException();
-        public Task<Page<VersionInfo>> ListVersionsAsync(Guid siteId, int pageNumber, int pageSize, CancellationToken ct) => throw new NotSupportedException();
-        public Task<IReadOnlyList<ElementInfo>> ListElementsAsync(Guid siteId, int number, CancellationToken ct) => throw new NotSupportedException();
-        public Task SetEditScopeAsync(Guid siteId, int baseVersion, IReadOnlyList<string> paths, CancellationToken ct) => throw new NotSupportedException();
-        public Task ClearEditScopeAsync(Guid siteId, CancellationToken ct) => throw new NotSupportedException();
-        public Task<DeploymentInfo?> LatestDeploymentAsync(Guid siteId, SiteEnvironment environment, CancellationToken ct) => throw new NotSupportedException();
+        public override Task<DeploymentInfo> PublishAsync(Guid siteId, int number, CancellationToken ct) => throw refusal;
+        public override Task<DeploymentInfo> DeployPreviewAsync(Guid siteId, int number, CancellationToken ct) => throw refusal;
+        public override Task RemoveVersionAsync(Guid siteId, int number, CancellationToken ct) => throw refusal;
+        public override Task<DeploymentInfo> RollbackPreviewAsync(Guid siteId, int expectedVersion, CancellationToken ct) => throw refusal;
+        public override Task<DeploymentInfo> RollbackProdAsync(Guid siteId, int expectedVersion, CancellationToken ct) => throw refusal;
     }
 }

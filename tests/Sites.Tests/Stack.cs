@@ -43,9 +43,9 @@ internal sealed class Stack : IAsyncDisposable
     public string Owner => Domain.OwnerRef.FromClientRef("panel", Client);
 
     public static async Task<Stack> StartAsync(
-        IReadOnlyDictionary<string, string?>? settings = null, Func<PanelData, PanelHostApi>? host = null, TimeProvider? time = null)
+        IReadOnlyDictionary<string, string?>? settings = null, Func<PanelData, PanelHostApi>? host = null, TimeProvider? time = null, int stepDelayMs = 5)
     {
-        var services = ServicesHost.Build(["--urls", "http://127.0.0.1:0", "--ChatStepDelayMs", "5"]);
+        var services = ServicesHost.Build(["--urls", "http://127.0.0.1:0", "--ChatStepDelayMs", stepDelayMs.ToString()]);
         await services.StartAsync();
         var port = new Uri(services.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()).Port;
         var configuration = Configuration(port, settings);
