@@ -146,16 +146,21 @@ public sealed class SiteTests
             stack.Sites.Commit(id, $"Change {number}", "en");
         }
 
+        stack.Sites.Check(id, 20);
         stack.Sites.Check(id, 21);
+        stack.Sites.DeployPreview(id, 21);
+        stack.Sites.Publish(id, 21);
+        stack.Sites.DeployPreview(id, 20);
 
         var first = Stack.Json(await stack.GetAsync(Versions));
         var second = Stack.Json(await stack.CallAsync(PluginArea.Client, PluginRouteMethod.Get, Versions,
             query: new() { ["page"] = ["2"] }));
 
         Assert.Equal(20, first.GetArrayLength());
-        Assert.Equal((21, "Checked", "Checks passed: 2 of 2"),
+        Assert.Equal((21, "Live", "Checks passed: 2 of 2"),
             (first[0].GetProperty("number").GetInt32(), first[0].GetProperty("status").GetString(), first[0].GetProperty("checks").GetString()));
-        Assert.Equal(("Draft", JsonValueKind.Null), (first[1].GetProperty("status").GetString(), first[1].GetProperty("checks").ValueKind));
+        Assert.Equal("On preview", first[1].GetProperty("status").GetString());
+        Assert.Equal(("Draft", JsonValueKind.Null), (first[2].GetProperty("status").GetString(), first[2].GetProperty("checks").ValueKind));
         Assert.Equal(1, Assert.Single(second.EnumerateArray()).GetProperty("number").GetInt32());
     }
 

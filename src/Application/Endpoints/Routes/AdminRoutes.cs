@@ -78,7 +78,7 @@ internal sealed class AdminRoutes
     /// <returns>The reply.</returns>
     public async Task<PluginReply> OverviewAsync(PluginCall call, PluginStatusReport status, CancellationToken ct)
     {
-        // Any health other than Healthy is shown as not connected. The host's detail is passed on
+        // Any health other than Connected is shown as not connected. The host's detail is passed on
         // only then, and is empty where the host gives none.
         var connected = status.Health == PluginHealth.Connected;
         var language = call.Language;
