@@ -105,8 +105,13 @@ public sealed class CreditsTests
 
         await stack.Panel.Plugin.OnInvoiceRefundedAsync(new InvoiceRefundedContext(7, Stack.Client, lines, 5m), CancellationToken.None);
         await stack.Panel.Plugin.OnInvoiceRefundedAsync(new InvoiceRefundedContext(99, Stack.Client, lines, 5m), CancellationToken.None);
+        // A refund of no more than the invoice's other lines takes back no credits.
+        FulfilmentLine[] mixed = [Stack.CreditLine(100, amount: 20m), new(10, null, 1, 10m, null)];
+        await stack.Panel.Plugin.OnInvoicePaidAsync(new InvoicePaidContext(8, Stack.Client, mixed), CancellationToken.None);
+        await stack.Panel.Plugin.OnInvoiceRefundedAsync(new InvoiceRefundedContext(8, Stack.Client, mixed, 10m), CancellationToken.None);
 
         Assert.Equal((125m, 375m), (((GrantView)stack.Ai.GetGrant(stack.Owner, "panel-inv-7")).Refunded, ((GrantView)stack.Ai.GetGrant(stack.Owner, "panel-inv-7")).Unspent));
+        Assert.Equal(0m, ((GrantView)stack.Ai.GetGrant(stack.Owner, "panel-inv-8")).Refunded);
         Assert.Throws<Refusal>(() => stack.Ai.GetGrant(stack.Owner, "panel-inv-99"));
     }
 

@@ -112,8 +112,9 @@ internal sealed class CreditFulfilment(PluginSettings settings, IAiSitesApi ai, 
         }
 
         // What comes off the grant is proportional to the refunded share of the credit
-        // lines, capped at the whole grant.
-        decimal ratio = Math.Min(1, context.RefundedAmount / lines.CreditAmount);
+        // lines, capped at the whole grant. The other lines are refunded first, as the
+        // advice lets them through in full.
+        decimal ratio = Math.Min(1, Math.Max(0, context.RefundedAmount - lines.OtherAmount) / lines.CreditAmount);
         // E.g. 25.00 refunded of 50.00 in credit lines, grant 1000: ratio 0.5, target 500; any
         // fraction of a credit is dropped.
         decimal target = Math.Floor(grant.Granted * ratio);
