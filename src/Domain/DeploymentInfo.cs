@@ -2,7 +2,7 @@ namespace Renrelia.Hostpanel.Plugins.Sites.Domain;
 
 /// <summary>
 /// One deployment of a product's application - the row the controller re-exposes so the
-/// billing frontend can track it without calling sites-app directly (D-20 §1.1 §S3).
+/// billing frontend can track it without calling sites-app directly.
 /// </summary>
 /// <param name="Id">The deployment id the application returned.</param>
 /// <param name="VersionNumber">The application's admin-assigned version number.</param>

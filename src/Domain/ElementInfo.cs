@@ -1,7 +1,7 @@
 namespace Renrelia.Hostpanel.Plugins.Sites.Domain;
 
 /// <summary>
-/// One rendered field the client writes (D-20 §1.1 §S2). The public origin and the token
+/// One rendered field the client writes. The public origin and the token
 /// signing secret are deliberately absent - the client never receives either.
 /// </summary>
 /// <param name="Id">The element's stable id - its orchestrator cell reference.</param>

@@ -2,7 +2,7 @@ namespace Renrelia.Hostpanel.Plugins.Sites.Domain;
 
 /// <summary>
 /// The read-back grant view re-exposed by this controller - a fixed projection that never
-/// includes the per-site public origin or any secret (D-20 §1.1 §L4).
+/// includes the per-site public origin or any secret.
 /// </summary>
 /// <param name="ExternalRef">The grant's idempotency key.</param>
 /// <param name="Granted">The amount originally granted.</param>

@@ -4,8 +4,8 @@ using System.Security.Cryptography;
 namespace Renrelia.Hostpanel.Plugins.Sites.Domain;
 
 /// <summary>
-/// Normalisation and validation of sites-app <c>owner_ref</c> values (PRD-12 D-20 Amendment
-/// 7 §A7-G). <c>owner_ref</c> is a CROSS-SYSTEM OPAQUE KEY, not a local application user id:
+/// Normalisation and validation of sites-app <c>owner_ref</c> values.
+/// <c>owner_ref</c> is a CROSS-SYSTEM OPAQUE KEY, not a local application user id:
 /// a shared application grants and reconciles by <c>(owner_ref, client_ref)</c>, so a
 /// non-canonical value could split one client into two read identities.
 /// Canonical form is trimmed and ASCII lower-cased; a valid value is 1 to 64 characters of

@@ -3,8 +3,8 @@ using System.Globalization;
 namespace Renrelia.Hostpanel.Plugins.Sites.Domain;
 
 /// <summary>
-/// The deployment credential body injected into the application's <c>prepare</c> call
-/// (D-20 §1.1 §S3). Short-lived - one prepare call - never persisted and never exposed
+/// The deployment credential body injected into the application's <c>prepare</c> call.
+/// Short-lived - one prepare call - never persisted and never exposed
 /// beyond that call.
 /// <para>
 /// <see cref="ToString"/> is the redaction boundary for this type: it prints only the user,

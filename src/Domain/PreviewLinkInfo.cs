@@ -4,7 +4,7 @@
     namespace Renrelia.Hostpanel.Plugins.Sites.Domain
     {
         /// <summary>
-        /// A short-lived, single-use mint for the St-R64 preview frame. The URL carries the one-time
+        /// A short-lived, single-use mint for the preview frame. The URL carries the one-time
         /// token in its fragment so the token never lands on the origin server, nor in any referrer
         /// or access log. It expires sooner than an ordinary view's delivery link: the grant behind
         /// it is one-time and the sandbox renews it for each view.

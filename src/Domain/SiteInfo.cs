@@ -16,7 +16,7 @@
         /// <param name="PreviewFrameOrigin">
         /// The sandbox origin the preview frame is served on — the preview target's preview domain
         /// under a credentialed mint; <c>null</c> under a file mint. Isolating the frame off the app
-        /// origin is the St-R64 guarantee, so a credentialed view renders only when this is set.
+        /// origin is the isolation guarantee, so a credentialed view renders only when this is set.
         /// </param>
         internal sealed record SiteInfo(Guid Id, string Slug, string DisplayName, string OwnerRef, string Status, TargetInfo? Prod, int LastVersionNumber, string? LivePreviewRelease, string? LiveProdRelease, string? PreviewFrameOrigin = null)
         {

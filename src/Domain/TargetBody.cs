@@ -13,7 +13,7 @@
         /// <param name="PrivateKey">The PEM private key the plugin authenticates to the host with.</param>
         /// <param name="PreviewDomain">The host's sandbox hostname — the origin the preview frame is
         /// served under. Required for a preview target; unset a preview is served from prod's own
-        /// origin, outside the St-R64 isolation guarantee, and the lifecycle refuses it.</param>
+        /// origin, outside the isolation guarantee, and the lifecycle refuses it.</param>
         internal sealed record TargetBody(string Host, int Port, string User, string Domain, string PrivateKey, string? PreviewDomain)
         {
             /// <summary>
