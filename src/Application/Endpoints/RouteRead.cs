@@ -3,11 +3,11 @@ using Hostpanel.Sdk.Plugins.Endpoints;
 namespace Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints;
 
 /// <summary>What a route yields after the scope resolves: a verified context to run the route on, or a
-/// terminal reply — the scope's own refusal, or one of `EndpointHandlers.VerifyOutside`'s early chat verdicts.</summary>
+/// terminal reply — the scope's own refusal, or the one `RouteContext.ReadAsync` gives a service outside the plugin.</summary>
 internal sealed record RouteRead(RouteContext? Context, PluginReply? Reply)
 {
-    /// <summary>True when the reply is one of `EndpointHandlers.VerifyOutside`'s early chat verdicts rather
-    /// than the scope's own.</summary>
+    /// <summary>True when the reply is the one `RouteContext.ReadAsync` gives a service outside the
+    /// plugin rather than the scope's own.</summary>
     public bool OutsideSites { get; private init; }
 
     /// <summary>A verified scope, ready to run the route against.</summary>
@@ -17,6 +17,6 @@ internal sealed record RouteRead(RouteContext? Context, PluginReply? Reply)
     /// running the route's work on nothing.</summary>
     public static RouteRead Ended(PluginReply reply) => new(null, reply);
 
-    /// <summary>One of `EndpointHandlers.VerifyOutside`'s early chat verdicts.</summary>
+    /// <summary>The reply `RouteContext.ReadAsync` gives a service outside the plugin.</summary>
     public static RouteRead Outside(PluginReply reply) => new(null, reply) { OutsideSites = true };
 }

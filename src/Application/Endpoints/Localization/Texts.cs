@@ -34,9 +34,9 @@ internal static class Texts
         // avoids this where a key comes from outside the plugin. The language string goes to the
         // sentence unchanged. This method neither trims it nor changes its case, so any matching
         // on it happens inside In.
-        var in_language = All[key].In(language);
+        var text = All[key].In(language);
 
-        return args.Length == 0 ? in_language : string.Format(CultureInfo.InvariantCulture, in_language, args);
+        return args.Length == 0 ? text : string.Format(CultureInfo.InvariantCulture, text, args);
     }
 
     /// <summary>Every sentence, keyed as the service names it.</summary>

@@ -24,7 +24,7 @@ internal sealed class ChatRoutes(
     PluginSettings settings,
     IAiSitesApi ai,
     ISitesApi sitesApi,
-    SiteRoutes sites,
+    SiteRoutes siteRoutes,
     SelectionResolver selection,
     TurnResults results,
     ILogger logger)
@@ -79,7 +79,7 @@ internal sealed class ChatRoutes(
             return One(Texts.Get("site.suspended", route.Language));
         }
 
-        var (site, pending) = await sites.SiteAsync(route, ct);
+        var (site, pending) = await siteRoutes.SiteAsync(route, ct);
 
         if (pending is not null || site is null)
         {
@@ -217,7 +217,7 @@ internal sealed class ChatRoutes(
             return (saved, false);
         }
 
-        var (site, _) = await sites.SiteAsync(route, ct);
+        var (site, _) = await siteRoutes.SiteAsync(route, ct);
 
         if (site is null)
         {

@@ -24,12 +24,12 @@ internal sealed class SelectionRoutes
     /// <summary>The element kind that marks an image.</summary>
     private const string ImageKind = "Image";
 
-    private readonly SiteRoutes _sites;
+    private readonly SiteRoutes _siteRoutes;
     private readonly SelectionResolver _resolver;
 
-    public SelectionRoutes(SiteRoutes sites, SelectionResolver resolver)
+    public SelectionRoutes(SiteRoutes siteRoutes, SelectionResolver resolver)
     {
-        _sites = sites;
+        _siteRoutes = siteRoutes;
         _resolver = resolver;
     }
 
@@ -43,7 +43,7 @@ internal sealed class SelectionRoutes
             return route.Problem(HttpStatusCode.BadRequest, "selection.bad", 20);
         }
 
-        var (site, failure) = await _sites.SiteAsync(route, ct);
+        var (site, failure) = await _siteRoutes.SiteAsync(route, ct);
         if (failure is not null || site is null)
         {
             return failure ?? route.Problem(HttpStatusCode.NotFound, "site.notFound");

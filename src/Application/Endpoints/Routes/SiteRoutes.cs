@@ -48,8 +48,8 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
             Texts.Get("site.elsewhere", call.Language),
             _settings.Nameservers.ToViews(),
             false)),
-        "/services/{serviceId}/site/credits" when call.Caller.ClientRef is { Length: > 0 } ref_ =>
-            RouteContext.Ok((await _ai.GetCreditsAsync(OwnerRef.FromClientRef(_settings.OwnerPrefix, ref_), ct)).ToView()),
+        "/services/{serviceId}/site/credits" when call.Caller.ClientRef is { Length: > 0 } clientRef =>
+            RouteContext.Ok((await _ai.GetCreditsAsync(OwnerRef.FromClientRef(_settings.OwnerPrefix, clientRef), ct)).ToView()),
         _ => otherwise
     };
 
