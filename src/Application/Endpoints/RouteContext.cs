@@ -80,9 +80,8 @@ internal sealed class RouteContext
     public static async Task<RouteRead> ReadAsync(
         PluginCall call, PluginSettings settings, ILogger logger, CancellationToken ct)
     {
-        int? number = ServiceIdOf(call);
         // A missing service id and a missing client reference both answer as an unknown site.
-        if (number is not { } serviceId || string.IsNullOrWhiteSpace(call.Caller.ClientRef))
+        if (ServiceIdOf(call) is not { } serviceId || string.IsNullOrWhiteSpace(call.Caller.ClientRef))
         {
             return RouteRead.Ended(Problem(call.Language, HttpStatusCode.NotFound, "site.notFound"));
         }
@@ -117,10 +116,9 @@ internal sealed class RouteContext
     /// </summary>
     public static RouteRead ReadAdmin(PluginCall call, PluginSettings settings, ILogger logger)
     {
-        int? number = ServiceIdOf(call);
         // The route value is known to exist here because ServiceIdOf succeeded; the query must
         // repeat it exactly once and as the same text, so "07" does not match "7".
-        if (number is not { } serviceId
+        if (ServiceIdOf(call) is not { } serviceId
             || string.IsNullOrWhiteSpace(call.Caller.ClientRef)
             || !call.Query.TryGetValue(ServiceIdMember, out IReadOnlyList<string>? values)
             || values.Count != 1

@@ -86,7 +86,7 @@ internal static class PluginSettingsReader
             return Fail("orderUrl");
         }
 
-        var clientPortalUrl = (Uri?)null;
+        Uri? clientPortalUrl = null;
         if (Field("clientPortalUrl") is { Length: > 0 } portalValue
             && (!Uri.TryCreate(portalValue, UriKind.Absolute, out clientPortalUrl)
                 || clientPortalUrl.Scheme is not ("https" or "http")))

@@ -27,7 +27,7 @@ namespace Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Hosting;
 internal sealed partial class SiteCreation(
     ISitesApi sites,
     SiteRoutes siteRoutes,
-    Microsoft.Extensions.Logging.ILogger logger,
+    ILogger logger,
     TimeProvider time)
 {
     /// <summary>Upper bound on undoing new plan-side state after a failed step, beyond our own request deadline.</summary>
@@ -176,8 +176,7 @@ internal sealed partial class SiteCreation(
             current = created;
         }
 
-        SiteRecord bound = await BindAsync(route, current, domain, started, ct);
-        return (bound, null);
+        return (await BindAsync(route, current, domain, started, ct), null);
 
     }
 
@@ -276,11 +275,11 @@ internal sealed partial class SiteCreation(
     }
 
 
-    private static global::Hostpanel.Sdk.Plugins.Host.PluginWebsiteSpec LiveWebsite(HostingPlan plan, string domain) =>
+    private static PluginWebsiteSpec LiveWebsite(HostingPlan plan, string domain) =>
         new(domain, "sites/live/current/public", plan.PhpVersion, true);
 
 
-    private static global::Hostpanel.Sdk.Plugins.Host.PluginWebsiteSpec PreviewWebsite(HostingPlan plan, string domain) =>
+    private static PluginWebsiteSpec PreviewWebsite(HostingPlan plan, string domain) =>
         new(HostingLayout.PreviewDomain(domain), "sites/preview/current/public", plan.PhpVersion, true);
 
 
@@ -332,8 +331,8 @@ internal sealed partial class SiteCreation(
         // The live website is ensured before the preview one. If the preview one fails, the state
         // stays `Targeted` and both are ensured again later.
         var host = plan.Host;
-        global::Hostpanel.Sdk.Plugins.Host.PluginWebsite live = await host.EnsureWebsiteAsync(route.ServiceId, LiveWebsite(plan, domain), ct);
-        global::Hostpanel.Sdk.Plugins.Host.PluginWebsite preview = await host.EnsureWebsiteAsync(route.ServiceId, PreviewWebsite(plan, domain), ct);
+        PluginWebsite live = await host.EnsureWebsiteAsync(route.ServiceId, LiveWebsite(plan, domain), ct);
+        PluginWebsite preview = await host.EnsureWebsiteAsync(route.ServiceId, PreviewWebsite(plan, domain), ct);
         return (live.PhpCliPath, preview.PhpCliPath);
     }
 

@@ -59,9 +59,7 @@ internal sealed class SelectionRoutes
             // Any check other than stale or unavailable lists the known elements, in the
             // resolver's order.
             default:
-                List<SelectionItemView> items = [];
-                items.AddRange(result.Known.Select(element => Item(element, route.Language)));
-                return RouteContext.Ok(new SelectionView(items));
+                return RouteContext.Ok(new SelectionView(result.Known.Select(element => Item(element, route.Language)).ToList()));
         }
     }
 
