@@ -177,7 +177,7 @@ public sealed class SitesPlugin : IFulfilmentPlugin, IPluginEndpoints, IPluginSt
 
     /// <summary>Reports whether the plugin can serve.</summary>
     public Task<PluginStatusReport> GetStatusAsync(CancellationToken ct)
-        => CheckAsync("en", ct);
+        => CheckAsync(Texts.DefaultLanguage, ct);
 
     /// <summary>Reports whether the plugin can serve, with the result's status text in a visitor's language.</summary>
     internal async Task<PluginStatusReport> CheckAsync(string language, CancellationToken ct)
@@ -190,9 +190,9 @@ public sealed class SitesPlugin : IFulfilmentPlugin, IPluginEndpoints, IPluginSt
         }
 
         // The AI is checked only once the sites API answers.
-        return await ProbeAsync("renrelia-sites", "status.serviceSites",
+        return await ProbeAsync(SitesApi.ClientName, "status.serviceSites",
                    runtime.Sites.WhoAmIAsync, language, ct)
-               ?? await ProbeAsync("renrelia-ai", "status.serviceAi",
+               ?? await ProbeAsync(AiSitesApi.ClientName, "status.serviceAi",
                    runtime.Ai.CheckAccessAsync, language, ct)
                ?? new PluginStatusReport(PluginHealth.Connected, Texts.Get("status.connected", language));
     }

@@ -83,7 +83,7 @@ internal sealed class CreditFulfilment(PluginSettings settings, IAiSitesApi ai, 
         decimal used = grant.Granted - grant.Unspent - grant.Refunded;
         return new RefundAdvice(
             allowedAmount,
-            Texts.Get("refund.creditsUsed", "en", used, grant.Granted));
+            Texts.Get("refund.creditsUsed", Texts.DefaultLanguage, used, grant.Granted));
     }
 
     /// <summary>

@@ -96,14 +96,14 @@ internal static class PluginSettingsReader
 
         // A blank value keeps the 20-second default. NumberStyles.None rejects signs, spaces and
         // separators, so "+30" fails. The same timeout is applied to both endpoints.
-        var timeoutSeconds = 20;
+        var timeoutSeconds = PluginSettings.DefaultTimeoutSeconds;
         if (Field("upstreamTimeoutSeconds") is { Length: > 0 } timeoutValue
             && (!int.TryParse(
                     timeoutValue,
                     System.Globalization.NumberStyles.None,
                     System.Globalization.CultureInfo.InvariantCulture,
                     out timeoutSeconds)
-                || timeoutSeconds is < 1 or > 120))
+                || timeoutSeconds is < 1 or > PluginSettings.MaxTimeoutSeconds))
         {
             return Fail("upstreamTimeoutSeconds");
         }
@@ -130,7 +130,7 @@ internal static class PluginSettingsReader
 
         var timeout = System.TimeSpan.FromSeconds(timeoutSeconds);
         // A blank SKU falls back to the default, and any given SKU is lower-cased.
-        var sku = Field("creditsSku") is { Length: > 0 } skuValue ? skuValue.ToLowerInvariant() : "isites.credits";
+        var sku = Field("creditsSku") is { Length: > 0 } skuValue ? skuValue.ToLowerInvariant() : PluginSettings.DefaultCreditsSku;
         var settings = new PluginSettings(
             new UpstreamEndpoint(servicesBase, servicesKey, timeout),
             new UpstreamEndpoint(aiBase, aiKey, timeout, creditsAiKey),
@@ -151,7 +151,7 @@ internal static class PluginSettingsReader
     /// control characters that would corrupt the header block), bounded in length.
     /// </summary>
     private static bool IsHeaderSafeKey(string key)
-        => key.Length <= 512 && key.All(c => c is >= '!' and <= '~');
+        => key.Length <= PluginSettings.MaxAiKeyLength && key.All(c => c is >= '!' and <= '~');
 
     private static Uri? ServiceUrl(string? value)
     {

@@ -196,7 +196,7 @@ internal sealed class AiSitesApi(
 
             // A refusal carries the platform's error code; a success that is not an event
             // stream is malformed.
-            var code = response.IsSuccessStatusCode ? "MALFORMED_RESPONSE" : await CodeOfAsync(response, linked.Token);
+            var code = response.IsSuccessStatusCode ? UpstreamErrorCodes.MalformedResponse : await CodeOfAsync(response, linked.Token);
             // With code MALFORMED_RESPONSE this reads "renrelia-ai refused the turn:
             // MALFORMED_RESPONSE."
             var message = string.Create(CultureInfo.InvariantCulture,
@@ -209,7 +209,7 @@ internal sealed class AiSitesApi(
         {
             throw new UpstreamException(
                 Name,
-                "TIMEOUT",
+                UpstreamErrorCodes.Timeout,
                 0,
                 true,
                 null);

@@ -115,7 +115,7 @@ internal sealed partial class SiteCreation(
 
             if (current.State == SiteState.WebsitesReady)
             {
-                await PrepareEnvironmentAsync(route, plan, current.SiteId, SiteEnvironment.Prod, "live", current.LivePhpCli, ct);
+                await PrepareEnvironmentAsync(route, plan, current.SiteId, SiteEnvironment.Prod, HostingLayout.LiveDatabaseLabel, current.LivePhpCli, ct);
                 current = await AdvanceAsync(route, current, SiteState.LivePrepared, ct);
                 if (OutOfTime(started))
                 {
@@ -125,7 +125,7 @@ internal sealed partial class SiteCreation(
 
             if (current.State == SiteState.LivePrepared)
             {
-                await PrepareEnvironmentAsync(route, plan, current.SiteId, SiteEnvironment.Preview, "preview", current.PreviewPhpCli, ct);
+                await PrepareEnvironmentAsync(route, plan, current.SiteId, SiteEnvironment.Preview, HostingLayout.PreviewDatabaseLabel, current.PreviewPhpCli, ct);
                 await AdvanceAsync(route, current, SiteState.Ready, ct);
             }
 
@@ -251,7 +251,7 @@ internal sealed partial class SiteCreation(
             }
         }
 
-        PluginSshAccess access = await host.IssueSshAccessAsync(route.ServiceId, "AI site deploy", ct);
+        PluginSshAccess access = await host.IssueSshAccessAsync(route.ServiceId, HostingLayout.KeyLabel, ct);
         SiteRecord keyed = record with { ProdKeyId = access.KeyId };
         try
         {
@@ -276,11 +276,11 @@ internal sealed partial class SiteCreation(
 
 
     private static PluginWebsiteSpec LiveWebsite(HostingPlan plan, string domain) =>
-        new(domain, "sites/live/current/public", plan.PhpVersion, true);
+        new(domain, HostingLayout.LiveRoot, plan.PhpVersion, true);
 
 
     private static PluginWebsiteSpec PreviewWebsite(HostingPlan plan, string domain) =>
-        new(HostingLayout.PreviewDomain(domain), "sites/preview/current/public", plan.PhpVersion, true);
+        new(HostingLayout.PreviewDomain(domain), HostingLayout.PreviewRoot, plan.PhpVersion, true);
 
 
     private async Task PrepareEnvironmentAsync(

@@ -69,7 +69,7 @@ internal sealed class ChatRoutes(
             && selectionProp.ValueKind != JsonValueKind.Null
             && !SelectionClaim.TryParse(selectionProp, out claim))
         {
-            return route.Problem(HttpStatusCode.BadRequest, "selection.bad", 20);
+            return route.Problem(HttpStatusCode.BadRequest, "selection.bad", SelectionClaim.MaxIds);
         }
 
         // Checks run in this order: service state, then site, then credits. A suspended service

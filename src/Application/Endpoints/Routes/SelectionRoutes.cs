@@ -40,7 +40,7 @@ internal sealed class SelectionRoutes
         // reply.
         if (route.Body() is not { } body || !SelectionClaim.TryParse(body, out var claim) || claim is null)
         {
-            return route.Problem(HttpStatusCode.BadRequest, "selection.bad", 20);
+            return route.Problem(HttpStatusCode.BadRequest, "selection.bad", SelectionClaim.MaxIds);
         }
 
         var (site, failure) = await _siteRoutes.SiteAsync(route, ct);
