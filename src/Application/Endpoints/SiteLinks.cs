@@ -146,14 +146,14 @@ internal sealed class SiteLinks(IPluginStore store, ILogger logger)
         var chat = await ChatAsync(serviceId, ct);
         // An empty chat or one closing on an assistant message refuses, so a second answer to the
         // same question is never recorded.
-        if (chat.Count == 0 || chat[^1].Role != "user")
+        if (chat.Count == 0 || chat[^1].Role != ChatRoles.User)
         {
             return false;
         }
 
         // Goes through AppendChatAsync, which reads the chat again. An assistant entry never
         // counts as a retry, so it is always added.
-        await AppendChatAsync(serviceId, "assistant", text, ct);
+        await AppendChatAsync(serviceId, ChatRoles.Assistant, text, ct);
         return true;
     }
 
@@ -161,7 +161,7 @@ internal sealed class SiteLinks(IPluginStore store, ILogger logger)
     /// <param name="chat">The conversation to look at.</param>
     /// <param name="entry">The send to compare with the conversation's last words; only user messages repeat this way.</param>
     private static bool IsRetry(List<ChatEntry> chat, ChatEntry entry) =>
-        entry.Role == "user" && chat is [.., var last] && last == entry;
+        entry.Role == ChatRoles.User && chat is [.., var last] && last == entry;
 
     /// <summary>Forgets a service's conversation, chat record and waiting send, so its next ask opens a fresh conversation.</summary>
     /// <param name="serviceId">The service id to reset.</param>

@@ -2,6 +2,8 @@ namespace Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints;
 
 using System.Globalization;
 
+using Chat;
+
 using Interfaces;
 
 using Localization;
@@ -83,7 +85,7 @@ internal sealed class TurnResults(ISitesApi sites, ILogger logger)
                     failed,
                     [new ChatResultActionView(Texts.Get(TextKeys.ResultRetry, language), null, null, true, null, null, null)],
                     Details(newest, reasons, language)),
-                new ChatStepView("checking", Texts.Get(TextKeys.ToolChecksFailed, language), "failed"));
+                new ChatStepView(ChatEventMapper.StepChecking, Texts.Get(TextKeys.ToolChecksFailed, language), "failed"));
         }
 
         // A version with no release id counts as not on preview even when the stage release is
@@ -97,7 +99,7 @@ internal sealed class TurnResults(ISitesApi sites, ILogger logger)
                     Sentences(Texts.Get(TextKeys.ResultPendingText, language), Charged(charged, language)),
                     [],
                     []),
-                new ChatStepView("deploying", Texts.Get(TextKeys.ToolDeployFailed, language), "failed"));
+                new ChatStepView(ChatEventMapper.StepDeploying, Texts.Get(TextKeys.ToolDeployFailed, language), "failed"));
         }
 
         // The live version is searched for only among the versions read, so one beyond them is

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Hostpanel.Sdk.Plugins.Endpoints;
 using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Host;
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Constants;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Localization;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Routes;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Interfaces;
@@ -141,8 +142,8 @@ internal sealed partial class SiteCreation(
             // reads as unavailable.
             return ex.Code switch
             {
-                "SITE_SLUG_EXISTS" => route.Problem(HttpStatusCode.Conflict, "create.slugTaken"),
-                "HOSTING_TARGET_SHARED_CONFLICT" => route.Problem(HttpStatusCode.Conflict, "create.targetShared"),
+                UpstreamCodes.SiteSlugExists => route.Problem(HttpStatusCode.Conflict, "create.slugTaken"),
+                UpstreamCodes.HostingTargetShared => route.Problem(HttpStatusCode.Conflict, "create.targetShared"),
                 _ => route.Problem(HttpStatusCode.BadGateway, "site.unavailable"),
             };
         }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Reflection;
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Constants;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Extensions;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Localization;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Views;
@@ -166,7 +167,7 @@ internal sealed class AdminRoutes
         // No site and no failure is a normal state: the tab shows "none" with no domain and no
         // versions.
         if (failure is not null || site is null)
-            return failure ?? RouteContext.Ok(new AdminServiceView("none", null, null));
+            return failure ?? RouteContext.Ok(new AdminServiceView(SiteStatuses.None, null, null));
         var versions = await _sites.ListVersionsAsync(site.Id, VersionsPage, VersionsShown, ct);
         return RouteContext.Ok(new AdminServiceView(
             site.Status, site.Prod?.Domain,
@@ -209,8 +210,8 @@ internal sealed class AdminRoutes
             // version.
             return ex.Code switch
             {
-                "DEPLOYMENT_IN_PROGRESS_CONFLICT" => route.Problem(System.Net.HttpStatusCode.Conflict, "publish.inProgress"),
-                "ROLLBACK_VERSION_MOVED_CONFLICT" => route.Problem(System.Net.HttpStatusCode.Conflict, "admin.rollbackStale"),
+                UpstreamCodes.DeploymentInProgress => route.Problem(System.Net.HttpStatusCode.Conflict, "publish.inProgress"),
+                UpstreamCodes.RollbackVersionMoved => route.Problem(System.Net.HttpStatusCode.Conflict, "admin.rollbackStale"),
                 _ => route.Problem(System.Net.HttpStatusCode.Conflict, "admin.rollbackNothing"),
             };
         }

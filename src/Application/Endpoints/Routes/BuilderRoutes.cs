@@ -1,4 +1,5 @@
 using System.Globalization;
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Constants;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Extensions;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Localization;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Views;
@@ -64,7 +65,7 @@ internal sealed class BuilderRoutes
                 Join(Texts.Get("state.none", route.Language), creditsText),
                 false,
                 false,
-                "none",
+                SiteStatuses.PublishNone,
                 builderPath,
                 orderUrl,
                 null,
@@ -73,7 +74,7 @@ internal sealed class BuilderRoutes
                 creditsText,
                 null,
                 LiveNotes(null, route.Language),
-                "none",
+                SiteStatuses.PublishNone,
                 null,
                 null,
                 null));
@@ -152,8 +153,8 @@ internal sealed class BuilderRoutes
         {
             return ex.Code switch
             {
-                "DEPLOYMENT_IN_PROGRESS_CONFLICT" => route.Problem(System.Net.HttpStatusCode.Conflict, "publish.inProgress"),
-                "ROLLBACK_VERSION_MOVED_CONFLICT" => route.Problem(System.Net.HttpStatusCode.Conflict, "undo.stale"),
+                UpstreamCodes.DeploymentInProgress => route.Problem(System.Net.HttpStatusCode.Conflict, "publish.inProgress"),
+                UpstreamCodes.RollbackVersionMoved => route.Problem(System.Net.HttpStatusCode.Conflict, "undo.stale"),
                 _ => route.Problem(System.Net.HttpStatusCode.Conflict, "undo.nothing"),
             };
         }
@@ -186,10 +187,10 @@ internal sealed class BuilderRoutes
     /// <returns>The page's word for the state.</returns>
     private static string PublishState(DeploymentInfo? latest) => latest?.Status switch
     {
-        null => "none",
-        DeploymentRunning => "running",
-        DeploymentSucceeded => "done",
-        _ => "failed",
+        null => SiteStatuses.PublishNone,
+        DeploymentRunning => SiteStatuses.PublishRunning,
+        DeploymentSucceeded => SiteStatuses.PublishDone,
+        _ => SiteStatuses.PublishFailed,
     };
 
     /// <summary>The version at <paramref name="releaseId"/>, or nothing where there is no such release.</summary>

@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json;
 using Hostpanel.Sdk.Plugins.Endpoints;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Chat;
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Constants;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Localization;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Selection;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Views;
@@ -134,11 +135,11 @@ internal sealed class ChatRoutes(
                 {
                     await sitesApi.SetEditScopeAsync(site.Id, version, claim.Ids, ct);
                 }
-                catch (UpstreamException ex) when (ex.Code == "EDIT_SCOPE_BASE_MOVED_CONFLICT")
+                catch (UpstreamException ex) when (ex.Code == UpstreamCodes.EditScopeBaseMoved)
                 {
                     return route.Problem(HttpStatusCode.Conflict, "selection.baseMoved");
                 }
-                catch (UpstreamException ex) when (ex.Code is "EDIT_SCOPE_VALIDATION_FAILED" or "VERSION_NOT_FOUND")
+                catch (UpstreamException ex) when (ex.Code is UpstreamCodes.EditScopeInvalid or UpstreamCodes.VersionNotFound)
                 {
                     return route.Problem(HttpStatusCode.BadRequest, "selection.unknown");
                 }
@@ -183,7 +184,7 @@ internal sealed class ChatRoutes(
         var (messages, running) = await SettleAsync(route, ct);
 
         return RouteContext.Ok(running
-            ? [.. messages, new ChatEntry("assistant", Texts.Get("chat.stillWorking", route.Language))]
+            ? [.. messages, new ChatEntry(ChatRoles.Assistant, Texts.Get("chat.stillWorking", route.Language))]
             : messages);
     }
 
@@ -249,7 +250,7 @@ internal sealed class ChatRoutes(
 
         // The answer is written only when the saved thread still ends on the account's words. If
         // the stream already stored an answer, it is not written twice.
-        if (last is not null && last.Role == "assistant" && saved.Count > 0 && saved[^1].Role == "user")
+        if (last is not null && last.Role == ChatRoles.Assistant && saved.Count > 0 && saved[^1].Role == ChatRoles.User)
         {
             var settled = await AnswerAsync(
                 route, site with { LastVersionNumber = pending.LastVersionNumber }, last, ct);
@@ -346,7 +347,7 @@ internal sealed class ChatRoutes(
 
         // The order link is added only for an exceeded budget, and only when an order URL is
         // configured.
-        return failure.Code == "BUDGET_EXCEEDED" && settings.OrderUrl is { } order
+        return failure.Code == AiErrorCodes.BudgetExceeded && settings.OrderUrl is { } order
             ? text + " " + order : text;
     }
 
@@ -356,7 +357,7 @@ internal sealed class ChatRoutes(
         // synchronously.
         await Task.CompletedTask;
 
-        yield return ChatEventMapper.Event(MessageProperty, text);
+        yield return ChatEventMapper.Event(ChatEventNames.Message, text);
     }
 
     /// <summary>Adapter: a streamed reply carrying just this text.</summary>
@@ -374,7 +375,7 @@ internal sealed class ChatRoutes(
 
         // The fresh start is tried once, and only when a conversation was stored. A fresh request
         // that fails the same way is not retried.
-        if (turn.Failure is { } startFailure && startFailure.Code == "CONVERSATION_NOT_FOUND"
+        if (turn.Failure is { } startFailure && startFailure.Code == UpstreamCodes.ConversationNotFound
             && conversation is not null)
         {
             // The product no longer knows the stored conversation: forget it and send the turn fresh.
@@ -386,14 +387,14 @@ internal sealed class ChatRoutes(
 
         if (turn.Failure is { } failure)
         {
-            yield return ChatEventMapper.Event(MessageProperty, RefusalText(route, failure));
+            yield return ChatEventMapper.Event(ChatEventNames.Message, RefusalText(route, failure));
 
             yield break;
         }
 
         // The account's words and the marker are recorded only after upstream accepted the turn. A
         // refusal leaves the history untouched.
-        await route.Links.AppendChatAsync(route.ServiceId, "user", message, ct);
+        await route.Links.AppendChatAsync(route.ServiceId, ChatRoles.User, message, ct);
 
         // The marker holds the version before the turn, which SettleAsync uses if the stream ends
         // without finishing.
@@ -409,7 +410,7 @@ internal sealed class ChatRoutes(
             // it was.
             if (frame is null)
             {
-                yield return ChatEventMapper.Event("keepalive", string.Empty);
+                yield return ChatEventMapper.Event(ChatEventNames.KeepAlive, string.Empty);
 
                 continue;
             }

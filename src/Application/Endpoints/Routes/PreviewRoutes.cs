@@ -1,5 +1,6 @@
 using System.Net;
 using Hostpanel.Sdk.Plugins.Endpoints;
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Constants;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Views;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Interfaces;
 using Renrelia.Hostpanel.Plugins.Sites.Domain;
@@ -77,7 +78,7 @@ internal sealed class PreviewRoutes
         {
             info = await _sites.IssuePreviewLinkAsync(site.Id, ct);
         }
-        catch (UpstreamException ex) when (ex.Code == "PREVIEW_NOT_CONFIGURED_CONFLICT")
+        catch (UpstreamException ex) when (ex.Code == UpstreamCodes.PreviewNotConfigured)
         {
             // Upstream reports its own not-configured state with the same reply as a missing
             // domain. Any other upstream error propagates.

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Net;
 using Hostpanel.Sdk.Plugins.Endpoints;
+using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Constants;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Extensions;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Localization;
 using Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints.Views;
@@ -28,7 +29,7 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
 
     private NoSiteView Pending(RouteContext route) => new(
         false,
-        "settingUp",
+        SiteStatuses.SettingUp,
         Texts.Get("site.state.settingUp", route.Language),
         _settings.Nameservers.ToViews(),
         true);
@@ -42,13 +43,13 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
     /// and everything else gets the given reply.</summary>
     public async Task<PluginReply> OutsideAsync(PluginCall call, PluginReply otherwise, CancellationToken ct) => call.Route switch
     {
-        "/services/{serviceId}/site" => RouteContext.Ok(new NoSiteView(
+        RouteTemplates.Site => RouteContext.Ok(new NoSiteView(
             false,
             "elsewhere",
             Texts.Get("site.elsewhere", call.Language),
             _settings.Nameservers.ToViews(),
             false)),
-        "/services/{serviceId}/site/credits" when call.Caller.ClientRef is { Length: > 0 } clientRef =>
+        RouteTemplates.SiteCredits when call.Caller.ClientRef is { Length: > 0 } clientRef =>
             RouteContext.Ok((await _ai.GetCreditsAsync(OwnerRef.FromClientRef(_settings.OwnerPrefix, clientRef), ct)).ToView()),
         _ => otherwise
     };
@@ -69,7 +70,7 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
             // a missing row or an empty id reads as no site.
             return row is not null && row.State != SiteState.Ready && row.SiteId != Guid.Empty
                 ? RouteContext.Ok(Pending(route))
-                : RouteContext.Ok(new NoSiteView(false, "none", Texts.Get("site.state.none", route.Language), nameservers, false));
+                : RouteContext.Ok(new NoSiteView(false, SiteStatuses.None, Texts.Get("site.state.none", route.Language), nameservers, false));
         }
 
         return RouteContext.Ok(site.ToView(
@@ -80,7 +81,7 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
     /// itself.</summary>
     private static string StatusText(string status, string language) => status switch
     {
-        "Active" => Texts.Get("site.state.active", language),
+        SiteStatuses.Active => Texts.Get("site.state.active", language),
         _ => status
     };
 
@@ -142,12 +143,12 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
         {
             await _sites.RemoveVersionAsync(site.Id, remove, ct);
         }
-        catch (UpstreamException failure) when (failure.Code is "VERSION_IN_USE_CONFLICT"
-                                                or "VERSION_NOT_FOUND" || failure.Status == 409)
+        catch (UpstreamException failure) when (failure.Code is UpstreamCodes.VersionInUse
+                                                or UpstreamCodes.VersionNotFound || failure.Status == 409)
         {
             // The filter admits the two codes and any 409, so every admitted failure other than
             // VERSION_NOT_FOUND reads as "in use"; other failures propagate.
-            return failure.Code == "VERSION_NOT_FOUND"
+            return failure.Code == UpstreamCodes.VersionNotFound
                 ? route.Problem(HttpStatusCode.NotFound, "versions.removeNotFound")
                 : route.Problem(HttpStatusCode.Conflict, "versions.removeInUse");
         }
@@ -172,11 +173,11 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
             // else it says, and a 409 with an unknown code falls through to restore.notReady.
             return failure switch
             {
-                { Code: "VERSION_NOT_FOUND" } or { Status: 404 }
+                { Code: UpstreamCodes.VersionNotFound } or { Status: 404 }
                     => route.Problem(HttpStatusCode.NotFound, "versions.removeNotFound"),
-                { Code: "DEPLOYMENT_IN_PROGRESS_CONFLICT" }
+                { Code: UpstreamCodes.DeploymentInProgress }
                     => route.Problem(HttpStatusCode.Conflict, "publish.inProgress"),
-                { Code: "PREVIEW_NOT_CONFIGURED_CONFLICT" }
+                { Code: UpstreamCodes.PreviewNotConfigured }
                     => route.Problem(HttpStatusCode.Conflict, "preview.notReady"),
                 _ => route.Problem(HttpStatusCode.Conflict, "restore.notReady")
             };
@@ -203,15 +204,15 @@ internal sealed class SiteRoutes(PluginSettings settings, ISitesApi sites, IAiSi
         {
             await _sites.PublishAsync(site.Id, expected, ct);
         }
-        catch (UpstreamException failure) when (failure.Status == 409 || failure.Code == "VERSION_NOT_FOUND")
+        catch (UpstreamException failure) when (failure.Status == 409 || failure.Code == UpstreamCodes.VersionNotFound)
         {
             // VERSION_NOT_FOUND is admitted at any status and, like an unverified preview, reads
             // as stale; any other 409 code reads as not ready.
             return failure.Code switch
             {
-                "DEPLOYMENT_IN_PROGRESS_CONFLICT" => route.Problem(HttpStatusCode.Conflict, "publish.inProgress"),
-                "PUBLISH_RULE_REQUIRED_CONFLICT" => route.Problem(HttpStatusCode.Conflict, "publish.needsApproval"),
-                "PUBLISH_PREVIEW_NOT_VERIFIED_CONFLICT" or "VERSION_NOT_FOUND"
+                UpstreamCodes.DeploymentInProgress => route.Problem(HttpStatusCode.Conflict, "publish.inProgress"),
+                UpstreamCodes.PublishRuleRequired => route.Problem(HttpStatusCode.Conflict, "publish.needsApproval"),
+                UpstreamCodes.PublishPreviewNotVerified or UpstreamCodes.VersionNotFound
                     => route.Problem(HttpStatusCode.Conflict, "publish.stale"),
                 _ => route.Problem(HttpStatusCode.Conflict, "publish.notReady")
             };
