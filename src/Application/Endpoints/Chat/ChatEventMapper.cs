@@ -43,16 +43,16 @@ internal static class ChatEventMapper
     /// </summary>
     private static readonly Dictionary<string, string> ToolSteps = new(StringComparer.Ordinal)
     {
-        ["get_site_definition"] = StepReading,
-        ["read_file"] = StepReading,
-        ["list_files"] = StepReading,
-        ["list_blocks"] = StepReading,
-        ["get_status"] = StepReading,
-        ["write_file"] = StepWriting,
-        ["set_site_field"] = StepWriting,
-        ["delete_file"] = StepWriting,
-        ["commit_version"] = StepSaving,
-        ["check_version"] = StepChecking,
+        [AiToolNames.GetSiteDefinition] = StepReading,
+        [AiToolNames.ReadFile] = StepReading,
+        [AiToolNames.ListFiles] = StepReading,
+        [AiToolNames.ListBlocks] = StepReading,
+        [AiToolNames.GetStatus] = StepReading,
+        [AiToolNames.WriteFile] = StepWriting,
+        [AiToolNames.SetSiteField] = StepWriting,
+        [AiToolNames.DeleteFile] = StepWriting,
+        [AiToolNames.CommitVersion] = StepSaving,
+        [AiToolNames.CheckVersion] = StepChecking,
         ["deploy_preview"] = StepDeploying
     };
 
@@ -76,32 +76,32 @@ internal static class ChatEventMapper
         var data = frame.Data;
         switch (frame.Event)
         {
-            case "conversation.started":
+            case AiFrameNames.ConversationStarted:
                 // A missing or unparsable id yields a null ConversationId rather than failing the
                 // frame.
-                return new ChatStep(null, Guid.TryParse(Str(data, "conversationId"), out var conversation) ? conversation : null, false, null);
+                return new ChatStep(null, Guid.TryParse(Str(data, AiFrameFields.ConversationId), out var conversation) ? conversation : null, false, null);
 
-            case "message.delta":
+            case AiFrameNames.MessageDelta:
                 // A delta without text still goes out as an empty string, and the same text is
                 // also returned in Text.
-                var text = Str(data, "text") ?? string.Empty;
+                var text = Str(data, AiFrameFields.Text) ?? string.Empty;
                 return new ChatStep(Event(ChatEventNames.Delta, text), null, false, text);
 
-            case "tool.call":
-                var running = StepOf(Str(data, "tool"));
+            case AiFrameNames.ToolCall:
+                var running = StepOf(Str(data, AiFrameFields.Tool));
                 // StepTexts has an entry for every step StepOf can return, so this lookup cannot
                 // miss. A new step in ToolSteps needs an entry there too.
                 return Step(running, Texts.Get(StepTexts[running].Running, language), "running");
 
-            case "tool.result":
+            case AiFrameNames.ToolResult:
                 // This is checked before ok, so a loop result forgets the conversation and shows a
                 // status instead of a failed step.
-                if (Str(data, "code") == "AI_TOOL_LOOP")
+                if (Str(data, AiFrameFields.Code) == AiErrorCodes.AiToolLoop)
                 {
                     return new ChatStep(Event(ChatEventNames.Status, Texts.Get("chat.newConversationNext", language)), null, true, null);
                 }
 
-                var tool = StepOf(Str(data, "tool"));
+                var tool = StepOf(Str(data, AiFrameFields.Tool));
                 // Anything but ok true counts as failed, including missing ok or non-object data.
                 if (!IsSuccessfulResult(frame))
                 {
@@ -110,10 +110,10 @@ internal static class ChatEventMapper
 
                 return Step(tool, Texts.Get(StepTexts[tool].Done, language), "done");
 
-            case "usage":
+            case AiFrameNames.Usage:
                 // A usage frame without a remaining balance is dropped.
                 if (data.ValueKind != JsonValueKind.Object
-                    || !data.TryGetProperty("remainingCredits", out var remaining)
+                    || !data.TryGetProperty(AiFrameFields.RemainingCredits, out var remaining)
                     || remaining.ValueKind != JsonValueKind.Number
                     || !remaining.TryGetDecimal(out var left))
                 {
@@ -124,12 +124,12 @@ internal static class ChatEventMapper
                 // Invariant culture keeps the number free of locale formatting.
                 return Status(Texts.Get("chat.creditsLeft", language, Math.Floor(Math.Max(0, left)).ToString(CultureInfo.InvariantCulture)));
 
-            case "error":
+            case AiFrameNames.Error:
                 // Ends the stream with localized text only. The upstream message is not passed on,
                 // and no browser event is made here.
-                return new ChatStep(null, null, false, null, true, ErrorText(Str(data, "code"), language));
+                return new ChatStep(null, null, false, null, true, ErrorText(Str(data, AiFrameFields.Code), language));
 
-            case "done":
+            case AiFrameNames.Done:
                 return new ChatStep(null, null, false, null, true);
 
             default:
@@ -146,9 +146,9 @@ internal static class ChatEventMapper
     public static bool IsSuccessfulResult(SseFrame frame)
     {
         // Only the JSON literal true counts, so "true" as a string or 1 is a failure.
-        return frame.Event == "tool.result"
+        return frame.Event == AiFrameNames.ToolResult
                && frame.Data.ValueKind == JsonValueKind.Object
-               && frame.Data.TryGetProperty("ok", out var ok)
+               && frame.Data.TryGetProperty(AiFrameFields.Ok, out var ok)
                && ok.ValueKind == JsonValueKind.True;
     }
 
@@ -160,9 +160,9 @@ internal static class ChatEventMapper
     {
         // Returns null for any other frame, for non-object data, or for a non-numeric or
         // out-of-range value. Zero is returned as zero.
-        return frame.Event == "usage"
+        return frame.Event == AiFrameNames.Usage
             && frame.Data.ValueKind == JsonValueKind.Object
-            && frame.Data.TryGetProperty("chargedCredits", out var charged)
+            && frame.Data.TryGetProperty(AiFrameFields.ChargedCredits, out var charged)
             && charged.ValueKind == JsonValueKind.Number
             && charged.TryGetDecimal(out var credits)
                 ? credits
@@ -175,18 +175,18 @@ internal static class ChatEventMapper
     /// </summary>
     public static string ErrorText(string? code, string language) => code switch
     {
-        "BUDGET_EXCEEDED" => Texts.Get("chat.noCredits", language),
+        AiErrorCodes.BudgetExceeded => Texts.Get("chat.noCredits", language),
         "AI_KEY_MISSING" => Texts.Get("aiKey.missing", language),
         "AI_KEY_INVALID" => Texts.Get("aiKey.invalid", language),
         "AI_KEY_REVOKED" => Texts.Get("aiKey.revoked", language),
         "AI_KEY_EXPIRED" => Texts.Get("aiKey.expired", language),
-        "SITES_OWNER_PAUSED" => Texts.Get("chat.paused", language),
-        "AI_RATE_LIMITED" or "QUOTA_EXCEEDED" => Texts.Get("chat.rateLimited", language),
-        "CONCURRENCY_LIMITED" => Texts.Get("chat.oneAtATime", language),
-        "AI_UNAVAILABLE" => Texts.Get("chat.unavailable", language),
-        "AI_TIMEOUT" => Texts.Get("chat.timeout", language),
+        AiErrorCodes.SitesOwnerPaused => Texts.Get("chat.paused", language),
+        AiErrorCodes.AiRateLimited or AiErrorCodes.QuotaExceeded => Texts.Get("chat.rateLimited", language),
+        AiErrorCodes.ConcurrencyLimited => Texts.Get("chat.oneAtATime", language),
+        AiErrorCodes.AiUnavailable => Texts.Get("chat.unavailable", language),
+        AiErrorCodes.AiTimeout => Texts.Get("chat.timeout", language),
         _ when IsAdminSide(code) => Texts.Get("chat.adminIssue", language),
-        "AI_TOOL_LOOP" => Texts.Get("chat.newConversationNext", language),
+        AiErrorCodes.AiToolLoop => Texts.Get("chat.newConversationNext", language),
         _ => Texts.Get("chat.failed", language)
     };
 
@@ -194,8 +194,8 @@ internal static class ChatEventMapper
     /// Upstream codes that are an administrative fault, never the operator's.
     /// </summary>
     public static bool IsAdminSide(string? code) => code
-        is "AI_PROVIDER_MISCONFIGURED" or "AI_TIER_NOT_ROUTABLE" or "AI_PRODUCT_NOT_FOUND"
-        or "AI_TIER_NOT_FOUND" or "HTTP_401" or "HTTP_403" or "AI_KEY_MISSING"
+        is AiErrorCodes.AiProviderMisconfigured or AiErrorCodes.AiTierNotRoutable or AiErrorCodes.AiProductNotFound
+        or AiErrorCodes.AiTierNotFound or AiErrorCodes.Http401 or AiErrorCodes.Http403 or "AI_KEY_MISSING"
         or "AI_KEY_INVALID" or "AI_KEY_REVOKED" or "AI_KEY_EXPIRED";
 
     public static PluginEvent Event(string type, string text)
