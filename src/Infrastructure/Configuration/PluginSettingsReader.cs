@@ -13,7 +13,7 @@ internal static class PluginSettingsReader
     public static SettingsRead Read(IConfiguration configuration)
     {
         // Every value is trimmed, so a whitespace-only entry is treated like an empty one.
-        string? Field(string name) => configuration["integration:renrelia-sites:" + name]?.Trim();
+        string? Field(string name) => configuration[$"integration:{PluginSettings.PluginId}:{name}"]?.Trim();
 
         // Checks run in a fixed order and stop at the first failure. Reordering them changes which
         // field name is reported.
