@@ -24,7 +24,7 @@ internal static class SelectionPrompt
     /// HTML-sensitive characters such as &lt; and &gt;, so content cannot forge the closing marker.
     /// Dictionary keys are not camel-cased by PropertyNamingPolicy, so locale keys stay as stored.
     /// </summary>
-    private static readonly JsonSerializerOptions Encoding = new()
+    private static readonly JsonSerializerOptions Json = new()
     {
         Encoder = JavaScriptEncoder.Create(UnicodeRanges.All),
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
@@ -58,7 +58,7 @@ internal static class SelectionPrompt
                         .Take(MaxLocales)
                         .ToDictionary(entry => entry.Key, entry => Short(entry.Value), StringComparer.Ordinal),
                 },
-                Encoding));
+                Json));
         }
 
         // The customer's message follows the closing marker unshortened, outside the data block.

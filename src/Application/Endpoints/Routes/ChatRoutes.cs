@@ -80,12 +80,12 @@ internal sealed class ChatRoutes(
             return One(Texts.Get("site.suspended", route.Language));
         }
 
-        var (site, pending) = await siteRoutes.SiteAsync(route, ct);
+        var (site, failure) = await siteRoutes.SiteAsync(route, ct);
 
-        if (pending is not null || site is null)
+        if (failure is not null || site is null)
         {
             // A reply the site lookup produced is passed on unchanged, ahead of the no-site text.
-            return pending ?? One(Texts.Get("chat.noSite", route.Language));
+            return failure ?? One(Texts.Get("chat.noSite", route.Language));
         }
 
         if (!route.Services.HasActiveCredits)

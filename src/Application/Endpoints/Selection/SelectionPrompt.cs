@@ -24,7 +24,7 @@ internal static class SelectionPrompt
     /// cannot write the closing marker literally; allowing all ranges leaves other non-ASCII text
     /// readable.
     /// </summary>
-    private static readonly JsonSerializerOptions Encoding = new()
+    private static readonly JsonSerializerOptions Json = new()
     {
         Encoder = JavaScriptEncoder.Create(UnicodeRanges.All),
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
@@ -60,7 +60,7 @@ internal static class SelectionPrompt
                             .Take(MaxLocales)
                             .ToDictionary(entry => entry.Key, entry => Short(entry.Value), StringComparer.Ordinal),
                     },
-                    Encoding))
+                    Json))
                 .Append('\n');
         }
 
