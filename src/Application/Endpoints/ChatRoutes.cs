@@ -18,7 +18,7 @@ namespace Renrelia.Hostpanel.Plugins.Sites.Application.Endpoints;
 /// runs. A turn the browser stopped following is completed later from the
 /// upstream conversation when the history or the status is read.
 /// </summary>
-internal sealed class ChatRoutes(PluginSettings settings, IAiSitesApi ai, SiteRoutes sites,
+internal sealed class ChatRoutes(PluginSettings settings, IAiSitesApi ai, SiteRoutes siteRoutes,
     TurnResults results, ILogger logger)
 {
     private const string MessageProperty = "message";
@@ -30,7 +30,7 @@ internal sealed class ChatRoutes(PluginSettings settings, IAiSitesApi ai, SiteRo
 
     private readonly PluginSettings _settings = settings;
     private readonly IAiSitesApi _ai = ai;
-    private readonly SiteRoutes _sites = sites;
+    private readonly SiteRoutes _siteRoutes = siteRoutes;
     private readonly TurnResults _results = results;
     private readonly ILogger _logger = logger;
 
@@ -58,7 +58,7 @@ internal sealed class ChatRoutes(PluginSettings settings, IAiSitesApi ai, SiteRo
             return One(Texts.Get("site.suspended", route.Language));
         }
 
-        var (site, early) = await _sites.SiteAsync(route, ct);
+        var (site, early) = await _siteRoutes.SiteAsync(route, ct);
         if (early is not null || site is null)
         {
             return early ?? One(Texts.Get("chat.noSite", route.Language));
@@ -113,7 +113,7 @@ internal sealed class ChatRoutes(PluginSettings settings, IAiSitesApi ai, SiteRo
             return (entries, false);
         }
 
-        var (site, _) = await _sites.SiteAsync(route, ct);
+        var (site, _) = await _siteRoutes.SiteAsync(route, ct);
         if (site is null)
         {
             // Without a site the pending turn is kept as well.
